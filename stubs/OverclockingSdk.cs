@@ -77,17 +77,60 @@ namespace Intel.Overclocking.SDK
 		public bool IACoreOcEnabled;
 		public bool UnderVoltProtectionEnabled;
 
-		public int GetPhysicalCpuCoreCount() { return PhysicalCoreCount; }
-		public int GetLogicalCpuCoreCount() { return LogicalCoreCount; }
-		public bool IsSystemUnlocked() { return SystemUnlocked; }
-		public bool IsOverclockSupported() { return OverclockSupported; }
-		public bool IsTurboBoostTechnologyEnabled() { return TurboBoostTechnologyEnabled; }
-		public bool IsEistIsEnabled() { return EistEnabled; }
-		public bool IsTurboEnabled() { return TurboEnabled; }
-		public bool IsFIVRSupported() { return FivrSupported; }
-		public bool IsEistIsCapable() { return EistCapable; }
-		public bool IsProcessorIACoreOCEnabled() { return IACoreOcEnabled; }
-		public bool IsUnderVoltProtectionEnabled() { return UnderVoltProtectionEnabled; }
+		public int GetPhysicalCpuCoreCount()
+		{
+			return PhysicalCoreCount;
+		}
+
+		public int GetLogicalCpuCoreCount()
+		{
+			return LogicalCoreCount;
+		}
+
+		public bool IsSystemUnlocked()
+		{
+			return SystemUnlocked;
+		}
+
+		public bool IsOverclockSupported()
+		{
+			return OverclockSupported;
+		}
+
+		public bool IsTurboBoostTechnologyEnabled()
+		{
+			return TurboBoostTechnologyEnabled;
+		}
+
+		public bool IsEistIsEnabled()
+		{
+			return EistEnabled;
+		}
+
+		public bool IsTurboEnabled()
+		{
+			return TurboEnabled;
+		}
+
+		public bool IsFIVRSupported()
+		{
+			return FivrSupported;
+		}
+
+		public bool IsEistIsCapable()
+		{
+			return EistCapable;
+		}
+
+		public bool IsProcessorIACoreOCEnabled()
+		{
+			return IACoreOcEnabled;
+		}
+
+		public bool IsUnderVoltProtectionEnabled()
+		{
+			return UnderVoltProtectionEnabled;
+		}
 	}
 
 	public class WatchdogTimerInfo
@@ -96,9 +139,20 @@ namespace Intel.Overclocking.SDK
 		public bool Present;
 		public bool Failed;
 
-		public bool IsWatchdogTimerRunning() { return Running; }
-		public bool IsWatchdogTimerPresent() { return Present; }
-		public bool HasWatchdogTimerFailed() { return Failed; }
+		public bool IsWatchdogTimerRunning()
+		{
+			return Running;
+		}
+
+		public bool IsWatchdogTimerPresent()
+		{
+			return Present;
+		}
+
+		public bool HasWatchdogTimerFailed()
+		{
+			return Failed;
+		}
 	}
 
 	public class TuningLibrary
