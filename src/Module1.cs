@@ -10,7 +10,7 @@ internal class Module1
 	/// </summary>
 	internal static unsafe SdkWrapperForNativeCode* ConstructSdkWrapper(SdkWrapperForNativeCode* wrapper)
 	{
-		*(byte*)wrapper = 0;
+		wrapper->Initialized = 0;
 		return wrapper;
 	}
 
@@ -27,13 +27,13 @@ internal class Module1
 		// The first byte of the wrapper is its only state, an initialized flag. It is set only
 		// after Initialize returns without throwing, so a missing handle or a failed call leaves
 		// it 0 and a later call retries.
-		if (*(byte*)wrapper == 0)
+		if (wrapper->Initialized == 0)
 		{
 			IntelOverclockingLibrary library = IntelOverclockingInterfaceHelper.GetGlobalOcLibraryHandle();
 			if (library != null)
 			{
 				library.Initialize();
-				*(byte*)wrapper = 1;
+				wrapper->Initialized = 1;
 			}
 		}
 	}
