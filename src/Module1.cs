@@ -94,7 +94,7 @@ internal class Module1
 		{
 			// ToUInt32 truncates any fraction and throws OverflowException outside the uint range.
 			// Without a handle, 1 is returned rather than 0.
-			return decimal.ToUInt32((decimal)library.SystemInfoLib.Processor.GetPhysicalCpuCoreCount());
+			return decimal.ToUInt32(library.SystemInfoLib.Processor.GetPhysicalCpuCoreCount());
 		}
 		return 1u;
 	}
@@ -105,7 +105,7 @@ internal class Module1
 		if (library != null)
 		{
 			// Truncation and overflow rules match the physical count. The fallback is also 1.
-			return decimal.ToUInt32((decimal)library.SystemInfoLib.Processor.GetLogicalCpuCoreCount());
+			return decimal.ToUInt32(library.SystemInfoLib.Processor.GetLogicalCpuCoreCount());
 		}
 		return 1u;
 	}
