@@ -324,32 +324,30 @@ internal class Module1
 	/// </summary>
 	internal static uint GetCoreApicId(int coreIndex)
 	{
-		uint id;
 		if (coreIndex < 4)
 		{
-			id = (uint)(coreIndex + 29);
+			return (uint)(coreIndex + 29);
 		}
 		else if (coreIndex < 6)
 		{
-			id = (uint)(coreIndex + 38);
+			return (uint)(coreIndex + 38);
 		}
 		else if (coreIndex < 8)
 		{
-			id = (uint)(coreIndex + 90);
+			return (uint)(coreIndex + 90);
 		}
 		else if (coreIndex < 10)
 		{
-			id = (uint)(coreIndex + 99);
+			return (uint)(coreIndex + 99);
 		}
 		else if (coreIndex < 24)
 		{
-			id = (uint)(coreIndex + 208);
+			return (uint)(coreIndex + 208);
 		}
 		else
 		{
-			id = (uint)(coreIndex + 3976);
+			return (uint)(coreIndex + 3976);
 		}
-		return id;
 	}
 
 	/// <summary>
@@ -357,16 +355,14 @@ internal class Module1
 	/// </summary>
 	internal static uint GetCoreSecondaryId(int coreIndex)
 	{
-		int id;
 		if (coreIndex < 24)
 		{
-			id = coreIndex + 116;
+			return (uint)(coreIndex + 116);
 		}
 		else
 		{
-			id = coreIndex + 976;
+			return (uint)(coreIndex + 976);
 		}
-		return (uint)id;
 	}
 
 	internal static unsafe void RestartTuning(SdkWrapperForNativeCode* wrapper)
